@@ -32,16 +32,12 @@ namespace IQFormsScripts
             Type t = typeof(QuestionnaireHelper);
             string strCSSlink = "<link href=\"" + manager.GetWebResourceUrl(t, resourceName) + "\" type=\"text/css\" rel=\"stylesheet\" />";
 
-            // The key mixes one random capital letter with the current millisecond so each
-            // stylesheet gets its own key; a repeated key would make ClientScriptManager drop the
-            // later link. Two calls can still draw the same letter and millisecond, leaving one
-            // stylesheet unregistered.
-            Random r = new Random();
-            string charString = Convert.ToChar(Convert.ToInt32(Math.Floor(26 * r.NextDouble() + 65))).ToString();
+            // Each stylesheet is keyed by its resource name; a repeated key would make
+            // ClientScriptManager drop the later link.
 
             // The link tag is passed as a script block with addScriptTags false, so the markup is
             // emitted as written rather than wrapped in a script element.
-            manager.RegisterClientScriptBlock(t, "cssFile_" + charString + DateTime.Now.Millisecond.ToString(), strCSSlink, false);
+            manager.RegisterClientScriptBlock(t, "cssFile_" + resourceName, strCSSlink, false);
         }
 
         /// <summary>
