@@ -11,11 +11,12 @@ RUN=$ROOT/.run
 SITE=http://127.0.0.1:8080/
 export LD_LIBRARY_PATH=$ROOT/stubs/TaldaNixCOM
 
-# Each argument is command:package; the packages of the missing commands are installed.
+# Installs each package that neither dpkg knows nor stands on the PATH as a command (npm may
+# come with another nodejs).
 install() {
-  local missing=() pair
-  for pair in "$@"; do
-    command -v "${pair%%:*}" >/dev/null || missing+=("${pair#*:}")
+  local missing=() package
+  for package in "$@"; do
+    dpkg -s "$package" >/dev/null 2>&1 || command -v "$package" >/dev/null || missing+=("$package")
   done
   if [ ${#missing[@]} -gt 0 ]; then
     apt-get update -qq
@@ -71,10 +72,10 @@ CONF
   echo "The example site is up: ${SITE}Default.aspx?mid=1"
 }
 
-WEB=(mono:mono-complete gcc:gcc npm:npm pg_ctlcluster:postgresql nginx:nginx fastcgi-mono-server4:mono-fastcgi-server4)
+WEB=(mono-complete gcc npm postgresql nginx mono-fastcgi-server4)
 case "${1:-}" in
   test)
-    install "${WEB[@]}" chromium:chromium
+    install "${WEB[@]}" chromium
     npm ci --no-audit --no-fund
     stand_in
     dotnet build IQForms.slnx -nologo
@@ -91,7 +92,7 @@ case "${1:-}" in
     site
     ;;
   talrelin)
-    install mono:mono-complete gcc:gcc
+    install mono-complete gcc
     stand_in
     dotnet build 001_TalreLin/example/TalreLin.Example.csproj -nologo -v q
     mono 001_TalreLin/example/bin/Debug/net48/TalreLin.Example.exe

@@ -32,6 +32,7 @@ namespace DataAccess
     {
         internal List<NpgsqlParameter> Parameters { get; } = new List<NpgsqlParameter>();
 
+        // The callers pass these three empty; PostgreSQL's functions take nothing for them.
         public CDataParameterList(string strUserID, string strClientIP, int nUserType) { }
 
         public void AddInputParameter(string strName, long lValue)
