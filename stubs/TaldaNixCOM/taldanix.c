@@ -105,14 +105,16 @@ static double evaluate(Engine *e, const char *text, int depth);
 
 static double expr(Parser *ps);
 
+static void skip_space(Parser *ps) { while (isspace((unsigned char)*ps->p)) ps->p++; }
+
 static double factor(Parser *ps)
 {
-    while (isspace((unsigned char)*ps->p)) ps->p++;
+    skip_space(ps);
     const char *s = ps->p;
     if (*s == '(') {
         ps->p++;
         double v = expr(ps);
-        while (isspace((unsigned char)*ps->p)) ps->p++;
+        skip_space(ps);
         if (*ps->p == ')') ps->p++; else fail(ps->e, ERR_SYNTAX);
         return v;
     }
@@ -139,7 +141,7 @@ static double term(Parser *ps)
 {
     double v = factor(ps);
     for (;;) {
-        while (isspace((unsigned char)*ps->p)) ps->p++;
+        skip_space(ps);
         char op = *ps->p;
         if (op != '*' && op != '/') return v;
         ps->p++;
@@ -154,7 +156,7 @@ static double expr(Parser *ps)
 {
     double v = term(ps);
     for (;;) {
-        while (isspace((unsigned char)*ps->p)) ps->p++;
+        skip_space(ps);
         char op = *ps->p;
         if (op != '+' && op != '-') return v;
         ps->p++;
