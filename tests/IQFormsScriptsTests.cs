@@ -118,6 +118,8 @@ public class IQFormsScriptsTests
         }
     }
 
+    private List<KeyValuePair<string, string>> form;
+
     /// <summary>
     /// Posts the rendered form of the sample module with these answers, and returns the rows of
     /// the grid that the post back shows.
@@ -126,13 +128,21 @@ public class IQFormsScriptsTests
     {
         string html = Get("Default.aspx?mid=1");
         Thread.Sleep(1100);
-        List<KeyValuePair<string, string>> form = Regex.Matches(html, "type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
+        form = Regex.Matches(html, "type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
             .Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, m.Groups[2].Value)).ToList();
         for (int i = 0; i < answers.Length; i += 2)
         {
             form.Add(new KeyValuePair<string, string>(answers[i], answers[i + 1]));
         }
         form.Add(new KeyValuePair<string, string>("btnSubmit", "Submit"));
+        return Post();
+    }
+
+    /// <summary>
+    /// Posts the last submitted form again and returns the rows of the grid.
+    /// </summary>
+    private List<Dictionary<string, string>> Post()
+    {
         string grid = client.PostAsync("Default.aspx?mid=1", new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
 
         string[] header = Regex.Matches(grid, "<th scope=\"col\">(\\w+)</th>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
@@ -167,5 +177,8 @@ public class IQFormsScriptsTests
         List<Dictionary<string, string>> again = Submit("grpRadio_q1_1_1_1", "No|2||0|", "grpSelect_q2_1_1_2_3", "");
         Assert.Equal("2 No", string.Join(" ", again.Single()["RID"], again.Single()["ANSWER"]));
         Assert.NotEqual(rows[0]["INTAKE_ID"], again[0]["INTAKE_ID"]);
+
+        // Posting the same form once more, without opening the module, still collects its answer.
+        Assert.Equal("2 No", string.Join(" ", Post().Select(r => r["RID"] + " " + r["ANSWER"])));
     }
 }

@@ -566,8 +566,8 @@ namespace IQFormsScripts
 
         /// <summary>
         /// Round-trips the anonymous result through JSON so the "d" list becomes a DataTable named
-        /// d. Clears both session dates afterwards, so a second call in the same session finds
-        /// START_DATE missing.
+        /// d. Clears both session dates afterwards, so a second call in the same session, without
+        /// rendering the form again, gives an empty CREATED_DATE.
         /// </summary>
         public DataSet GetResponses()
         {
@@ -670,7 +670,7 @@ namespace IQFormsScripts
                                 ANSWER = strAns,
                                 OID,
                                 INTAKE_ID = intakeID,
-                                CREATED_DATE = m_Page.Session["START_DATE"].ToString(),
+                                CREATED_DATE = Convert.ToString(m_Page.Session["START_DATE"]),
                                 COMPLETED_DATE = m_Page.Session["COMPLETED_DATE"].ToString(),
                                 SESSION_ID = HttpContext.Current.Session.SessionID
                             });
@@ -723,7 +723,7 @@ namespace IQFormsScripts
                             ANSWER = strAns,
                             OID,
                             INTAKE_ID = intakeID,
-                            CREATED_DATE = m_Page.Session["START_DATE"].ToString(),
+                            CREATED_DATE = Convert.ToString(m_Page.Session["START_DATE"]),
                             COMPLETED_DATE = m_Page.Session["COMPLETED_DATE"].ToString(),
                             SESSION_ID = HttpContext.Current.Session.SessionID
                         });
