@@ -114,6 +114,7 @@ namespace IQFormsScripts
                 xDoc.Load(myStream);
             }
             catch (Exception ex) { throw ex; }
+            finally { if (myStream != null) myStream.Dispose(); }
             return xDoc;
         }
 
