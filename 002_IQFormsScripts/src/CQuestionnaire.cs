@@ -503,7 +503,7 @@ namespace IQFormsScripts
                     hasData = true;
                     qOption += "{";
                     qOption += "\"rid\": " + row["RID"].ToString() + ",";
-                    qOption += "\"mask\": \"" + row["MASK"].ToString() + "\" ";
+                    qOption += "\"mask\": " + JsonConvert.ToString(row["MASK"].ToString()) + " ";
                     qOption += "},";
                 }
 
@@ -751,8 +751,9 @@ namespace IQFormsScripts
             snippet += "\t$(document).ready(function(){ ";
             snippet += "\t    if(typeof(question) === \"object\"){ ";
             // The JSON is placed inside single-quoted script strings, so a single quote in it ends
-            // the string; the skip builder turns stored quotes into double quotes for this reason.
-            snippet += "\t        question.setQoptions('" + strSkip + "','" + strMask + "'); ";
+            // the string; the skip builder turns stored quotes into double quotes for this reason,
+            // and the mask JSON has its backslashes and single quotes escaped.
+            snippet += "\t        question.setQoptions('" + strSkip + "','" + strMask.Replace("\\", "\\\\").Replace("'", "\\'") + "'); ";
             if (!string.IsNullOrEmpty(ClientSideCode))
             {
                 // Module custom code runs after the options are set and before init.
