@@ -110,13 +110,13 @@ namespace TalreLin
             // The bytes are the interface ID in the little-endian in-memory layout Guid(byte[])
             // expects, so the first three groups appear byte-swapped relative to the string form.
             Guid riid = new Guid(new byte[] { 
-                0x26, 0x72, 0x3e, 0xa2, 170, 0xad, 0x97, 0x4b, 0x86, 0x20, 0x57, 0x25, 0x81, 0xeb, 0x22, 0x59
+                0x26, 0x72, 0x3e, 0xa2, 0xaa, 0xad, 0x97, 0x4b, 0x86, 0x20, 0x57, 0x25, 0x81, 0xeb, 0x22, 0x59
              });
             // FindConnectionPoint fails with an error HRESULT, surfaced as an exception, when the
             // container has no connection point for this interface, so Init assumes the component
             // exposes it.
             this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
-            this.m_ConnectionPoint = (IConnectionPoint) ppCP;
+            this.m_ConnectionPoint = ppCP;
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
