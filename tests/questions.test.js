@@ -18,6 +18,8 @@ const { chromium } = require('playwright-core');
     assert.strictEqual(await page.isVisible('#q2'), false);
     // Response 7 takes the mask (999) 999-9999.
     await page.click('input[data-rid="7"]');
+    // The plugin writes the placeholder and sets the caret a moment after focus.
+    await page.waitForFunction(() => document.querySelector('input[data-rid="7"]').value === '(___) ___-____');
     await page.keyboard.type('5551234567');
     assert.strictEqual(await page.inputValue('input[data-rid="7"]'), '(555) 123-4567');
     console.log('questions.js: skip pattern and mask work');
