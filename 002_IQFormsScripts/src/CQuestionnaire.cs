@@ -42,9 +42,9 @@ namespace IQFormsScripts
             CDataParameterList cParamList = new CDataParameterList("", "", 0);
             cParamList.AddInputParameter("pi_nMID", lMID);
 
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet ModuleResults = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet ModuleResults = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetModuleRS",
             cParamList, out nStatus, out sMessage);
 
@@ -62,9 +62,9 @@ namespace IQFormsScripts
             CDataParameterList cParamList = new CDataParameterList("", "", 0);
             cParamList.AddInputParameter("pi_nMID", lMID);
 
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet TopicResults = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet TopicResults = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetModuleTopicRS",
             cParamList, out nStatus, out sMessage);
 
@@ -83,9 +83,9 @@ namespace IQFormsScripts
             cParamList.AddInputParameter("pi_nMID", lMID);
             cParamList.AddInputParameter("pi_nTID", lTID);
 
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet QuestionResults = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet QuestionResults = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetQuestionRS",
             cParamList, out nStatus, out sMessage);
 
@@ -105,14 +105,14 @@ namespace IQFormsScripts
             cParamList.AddInputParameter("pi_nTID", lTID);
             cParamList.AddInputParameter("pi_nQID", lQID);
 
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet QuestionResults = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet ResponseResults = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetResponseRS",
             cParamList, out nStatus, out sMessage);
 
             if (nStatus == 0)
-                return QuestionResults;
+                return ResponseResults;
 
             return null;
         }
@@ -128,9 +128,9 @@ namespace IQFormsScripts
             cParamList.AddInputParameter("pi_nQID", lQID);
             cParamList.AddInputParameter("pi_nRID", lRID);
 
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet OptionResults = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet OptionResults = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetStatData",
             cParamList, out nStatus, out sMessage);
 
@@ -385,9 +385,9 @@ namespace IQFormsScripts
             CDataParameterList cParamList = new CDataParameterList("", "", 0);
             cParamList.AddInputParameter("pi_nMID", lMID);
 
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet SkipResult = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet SkipResult = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetSkipPatternRS",
             cParamList, out nStatus, out sMessage);
 
@@ -476,9 +476,9 @@ namespace IQFormsScripts
             CDataParameterList cParamList = new CDataParameterList("", "", 0);
             cParamList.AddInputParameter("pi_nMID", lMID);
 
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet MaskResult = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet MaskResult = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetMaskRS",
             cParamList, out nStatus, out sMessage);
 
@@ -525,9 +525,9 @@ namespace IQFormsScripts
             CDataParameterList cParamList = new CDataParameterList("", "", 0);
             cParamList.AddInputParameter("pi_vPatientID", strPatientDFN);
             cParamList.AddInputParameter("pi_vSiteID", strMDWSSiteID);
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet ds = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet ds = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetNextModuleRS",
             cParamList, out nStatus, out sMessage);
 
@@ -542,9 +542,9 @@ namespace IQFormsScripts
             long nStatus = -1;
             String sMessage = "";
             CDataParameterList cParamList = new CDataParameterList("", "", 0);
-            CDataSet cQuestions = new CDataSet();
+            CDataSet cDataSet = new CDataSet();
 
-            DataSet ds = cQuestions.GetOracleDataSet(m_DBConn,
+            DataSet ds = cDataSet.GetOracleDataSet(m_DBConn,
             "PCK_QUESTIONNAIRES.GetNewIntakeID",
             cParamList, out nStatus, out sMessage);
 
@@ -615,14 +615,13 @@ namespace IQFormsScripts
                         OID = Convert.ToInt32(arrSplit[6]);
                     }
 
-                    string strRID = string.Empty;
+                    string strOtherText = string.Empty;
                     if (arrSplit.GetLength(0) > 7)
                     {
-                        strRID = arrSplit[7];
+                        strOtherText = arrSplit[7];
                     }
 
                     string strAns = string.Empty;
-                    string strCtrl_Text = string.Empty;
                     long parentID = 0;
                     bool checkRadioOrSelect = false;
                     bool checkGroup = false;
@@ -633,7 +632,7 @@ namespace IQFormsScripts
                         strAns = outTab[0];
                         RID = Convert.ToInt32(outTab[1]);
                         OID = Convert.ToInt32(outTab[3]);
-                        strRID = outTab[4];
+                        strOtherText = outTab[4];
                         if (outTab[2] != "")
                         {
                             parentID = Convert.ToInt32(outTab[2]);
@@ -651,7 +650,7 @@ namespace IQFormsScripts
                             strAns = outTab[0];
                             RID = Convert.ToInt32(outTab[1]);
                             OID = Convert.ToInt32(outTab[3]);
-                            strRID = outTab[4];
+                            strOtherText = outTab[4];
 
                             if (outTab[2].Length > 0)
                             {
@@ -665,7 +664,7 @@ namespace IQFormsScripts
                                 TID,
                                 QID,
                                 RID,
-                                RESPONSE_OTHER_TEXT = strRID,
+                                RESPONSE_OTHER_TEXT = strOtherText,
                                 PARENT_RID = parentID,
                                 ANSWER = strAns,
                                 OID,
@@ -718,7 +717,7 @@ namespace IQFormsScripts
                             TID,
                             QID,
                             RID,
-                            RESPONSE_OTHER_TEXT = strRID,
+                            RESPONSE_OTHER_TEXT = strOtherText,
                             PARENT_RID = parentID,
                             ANSWER = strAns,
                             OID,

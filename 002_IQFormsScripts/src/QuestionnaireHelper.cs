@@ -132,7 +132,7 @@ namespace IQFormsScripts
             Type t = typeof(QuestionnaireHelper);
             // The result is a WebResource.axd address the browser can request, not a file path on
             // the server.
-            return (manager.GetWebResourceUrl(t, xslURN));
+            return manager.GetWebResourceUrl(t, xslURN);
         }
 
         /// <summary>
@@ -172,13 +172,10 @@ namespace IQFormsScripts
         /// <returns>HTML markup according to the specifications of the xslt embedded transform</returns>
         public static string TransformInstrumentXML(string strXMLinput)
         {
-            string strHTMLresult = string.Empty;
             // The stylesheet is loaded as an XmlDocument and reserialized through InnerXml, so
             // TransformXML parses the same text a second time.
             string strXSLT = GetXMLDocument("XML.xslQuestionnaire.xslt").InnerXml;
-            strHTMLresult = TransformXML(strXMLinput, strXSLT);
-
-            return strHTMLresult;
+            return TransformXML(strXMLinput, strXSLT);
         }
     }
 }
